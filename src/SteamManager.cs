@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+[DisallowMultipleComponent]
+public class SteamManager : MonoBehaviour {
+
+}
