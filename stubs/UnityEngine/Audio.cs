@@ -1,0 +1,29 @@
+// Stand-in for Unity's audio: plain state, nothing is heard; each play is reported to the host.
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool loop, mute;
+        public float volume = 1, pitch = 1;
+        public bool isPlaying { get; private set; }
+        public void Play()
+        {
+            isPlaying = clip != null;
+            if (isPlaying)
+                Host.OnSoundPlayed(clip);
+        }
+        public void Stop() => isPlaying = false;
+        public void Pause() => isPlaying = false;
+        public void PlayOneShot(AudioClip clip) => Host.OnSoundPlayed(clip);
+    }
+
+    public class AudioLowPassFilter : Behaviour
+    {
+        public float cutoffFrequency = 5000;
+    }
+}
