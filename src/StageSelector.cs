@@ -157,6 +157,7 @@ namespace ShadowPlay
             if (sceneList[themeIndex].Value.Count <= nextStage)
             {
                 clearedState[themeIndex] = stageIndex + 1;
+                SaveClearState(clearedState);
                 nextTheme = themeIndex + 1;
                 nextStage = 0;
             }
