@@ -1,0 +1,80 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ShadowPlay.Example;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ShadowPlay.Tests
+{
+    // Each test starts from a clear world, the game's and the sign-in stand-in's static state as at start-up,
+    // the example's scenes and prefabs, and a fresh data folder; it ends with no exception from the scripts.
+    public abstract class GameTest : IDisposable
+    {
+        static readonly List<(FieldInfo field, object value)> initial = new List<(FieldInfo, object)>();
+        protected int gameStarts;
+
+        static GameTest()
+        {
+            foreach (var type in new[] { typeof(GameManager), typeof(GooglePlayGames.PlayGamesPlatform) }.SelectMany(t => t.Assembly.GetTypes()))
+            {
+                if (type.ContainsGenericParameters) continue;
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsLiteral && !f.IsInitOnly) initial.Add((f, f.GetValue(null)));
+            }
+        }
+
+        protected GameTest()
+        {
+            Host.Reset();
+            foreach (var (field, value) in initial)
+                field.SetValue(null, value is Array a ? a.Clone() : value is ICollection ? Activator.CreateInstance(value.GetType(), value) : value);
+            Host.dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shadowplay-test-" + Guid.NewGuid());
+            Scenes.Register();
+        }
+
+        public void Dispose()
+        {
+            var errors = Host.exceptions.ToList();
+            Host.Reset();
+            if (Directory.Exists(Host.dataPath)) Directory.Delete(Host.dataPath, true);
+            Assert.Empty(errors);
+        }
+
+        protected void OnEvent(EventType eventType, Component sender = null, params object[] param) => gameStarts++;
+
+        // Loads the title, then clicks the theme's button and the stage's button as a player would, and runs
+        // until the stage has started (revealed, input enabled).
+        protected void StartStage(int theme = 0, int stage = 0)
+        {
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            ThemeButton(theme).onClick.Invoke();
+            StageButtons(theme)[stage].onClick.Invoke();
+            Assert.True(Host.RunUntil(() => GameObject.FindWithTag("ball") != null, 3));
+            EventManager.AddListener(EventType.GameStart, OnEvent);
+            Assert.True(Host.RunUntil(() => gameStarts > 0, 5));
+        }
+
+        protected static Button ThemeButton(int theme) => GameObject.Find("content").transform.GetChild(theme).GetComponent<Button>();
+        // The stage buttons, unlocked and locked, of a theme's window, whether shown or not.
+        protected static Button[] StageButtons(int theme) =>
+            GameObject.Find("themeSelect").GetComponentsInChildren<GridLayoutGroup>(true)[theme].GetComponentsInChildren<Button>(true);
+
+        // A key held for one frame, then released for one.
+        protected static void Press(KeyCode key)
+        {
+            Host.SetKey(key, true);
+            Host.Step();
+            Host.SetKey(key, false);
+            Host.Step();
+        }
+    }
+}

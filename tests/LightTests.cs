@@ -1,0 +1,185 @@
+using System;
+using System.Linq;
+using ClipperLib;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace ShadowPlay.Tests
+{
+    public class LightTests : GameTest
+    {
+        static Lightsource Source => GameObject.Find("source").GetComponent<Lightsource>();
+        static IntPoint P(float x, float y) => new IntPoint(x * LightsourcesManager.accuracy, y * LightsourcesManager.accuracy);
+        static bool Lit(float x, float y) => LightsourcesManager.IsPointInLight(P(x, y));
+        static bool InShadow(float x, float y)
+        {
+            var s = GameObject.Find("shadow").GetComponent<PolygonCollider2D>();
+            return Enumerable.Range(0, s.pathCount).Count(i => Clipper.PointInPolygon(P(x, y), s.GetPath(i).Select(v => P(v.x, v.y)).ToList()) != 0) % 2 == 1;
+        }
+        static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{expected} != {actual}");
+
+        // Drags the source toward the world point (x, 1), one drag message a frame, until done or for the given frames.
+        static void Drag(float x, Func<bool> done = null, int frames = 100)
+        {
+            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 1));
+            Host.Step();
+            for (int i = 0; i < frames && !(done?.Invoke() ?? false); i++)
+            {
+                Source.SendMessage("OnMouseDrag");
+                Host.Step();
+            }
+            Source.SendMessage("OnMouseUp");
+        }
+
+        [Fact]
+        public void StageStartBuildsOutlinesCountsPausesRevealsAndFocuses()
+        {
+            StartStage(0, 2);
+            var ball = GameObject.FindWithTag("ball");
+            Assert.StartsWith("Stage_1_3", ball.transform.parent.name);
+            var line = GameObject.FindWithTag("bound").GetComponent<LineRenderer>();
+            Assert.Equal(new Vector3(8, 4.5f), line.GetPosition(0));
+            Assert.Equal(new Vector3(8, -4.5f), line.GetPosition(1));
+            Assert.Equal(new Vector3(-8, -4.5f), line.GetPosition(2));
+            Assert.Equal(new Vector3(-8, 4.5f), line.GetPosition(3));
+            Assert.Equal(2, Star.remainingStarCnt);
+            Assert.True(GameManager.IsPhysicsPaused);
+            Assert.False(Ball.rigid.simulated);
+            var cover = GameObject.FindWithTag("ui").GetComponent<GameUIManager>().stageChangeSprite;
+            Assert.False(cover.gameObject.activeSelf);
+            Assert.Equal(0f, cover.fillAmount);
+            var ring = ball.transform.Find("highlight").gameObject;
+            Host.RunSeconds(0.8f);
+            Assert.True(ring.activeSelf);
+            Host.RunSeconds(0.1f);
+            Assert.False(ring.activeSelf);
+            Press(KeyCode.Space);
+            Assert.False(GameManager.IsPhysicsPaused);
+            Assert.True(Ball.rigid.simulated);
+        }
+
+        [Fact]
+        public void DragMovesSourceAlongArcUntilTheBallWouldBeShadowed()
+        {
+            StartStage(0, 2);
+            var s = Source;
+            Assert.Equal(35, s.outline.positionCount);
+            Near(new Vector3(0.25f, -0.4330f), s.outline.GetPosition(0));
+            Near(new Vector3(-0.25f, -0.4330f), s.outline.GetPosition(34));
+            Drag(-3, frames: 1);
+            // One frame at speed 3 on radius 3 turns 0.02 rad toward the left.
+            Near(new Vector3(-3 * Mathf.Sin(0.02f), 1 + 3 * Mathf.Cos(0.02f)), s.transform.position);
+            Assert.Equal(P(s.transform.position.x, s.transform.position.y), s.polygon.Last());
+            Near(s.transform.position, s.GetComponentInParent<MeshFilter>().mesh.vertices.Last());
+            float step = 1;
+            for (int i = 0; i < 100 && step > 0.059f; i++)
+            {
+                var before = s.transform.position;
+                Drag(-3, frames: 1);
+                step = (s.transform.position - before).magnitude;
+            }
+            Assert.InRange(step, 0.001f, 0.05f);
+            Assert.DoesNotContain("BallBump", Host.sounds);
+            var stop = s.transform.position;
+            Drag(-3, frames: 1);
+            Assert.Equal(stop, s.transform.position);
+            Assert.Equal(new Color(0.3f, 0.3f, 0.3f, 1f), Ball.sprite.color);
+            Assert.Contains("BallBump", Host.sounds);
+            // No drag while physics runs.
+            Press(KeyCode.Space);
+            Drag(3, frames: 3);
+            Assert.Equal(stop, s.transform.position);
+        }
+
+        [Fact]
+        public void ShadowColliderIsTheUnlitBoundAndFollowsTheLight()
+        {
+            StartStage(0, 2);
+            Assert.True(InShadow(-7, -3));
+            Assert.True(InShadow(0, -3));
+            Assert.False(InShadow(-2, -3));
+            Assert.False(InShadow(0, 6));
+            Assert.True(InShadow(6, -1));
+            Assert.False(Lit(6, -1));
+            Drag(-3, () => Source.transform.position.x < -2.1f);
+            Assert.False(InShadow(6, -1));
+            Assert.True(Lit(6, -1));
+            Assert.True(InShadow(0, 3));
+        }
+
+        [Fact]
+        public void GravityChangerFlipsGravityWithItsLight()
+        {
+            StartStage(0, 2);
+            var animator = GameObject.Find("gravityChanger").GetComponent<Animator>();
+            Assert.True(Physics2D.gravity.y < 0);
+            Assert.False(animator.GetBool("isInLight"));
+            Drag(-3, () => Physics2D.gravity.y > 0);
+            Assert.True(animator.GetBool("isInLight"));
+            Drag(-3, frames: 5);
+            Assert.Single(Host.sounds, "GravityChange");
+            Drag(3, () => Physics2D.gravity.y < 0);
+            Assert.False(animator.GetBool("isInLight"));
+            Assert.Equal(2, Host.sounds.Count(n => n == "GravityChange"));
+        }
+
+        [Fact]
+        public void SwitchOpensItsWallsForTheLightUntilReset()
+        {
+            StartStage(0, 2);
+            Drag(-3, () => Source.transform.position.x < -2.1f);
+            var wall = GameObject.Find("wall").GetComponent<PolygonCollider2D>();
+            Assert.False(Lit(7.5f, -3.5f));
+            Assert.True(InShadow(7.5f, -3.5f));
+            GameObject.Find("switch").SendMessage("OnTriggerEnter2D", Ball.rigid.GetComponent<CircleCollider2D>());
+            Host.Step();
+            Assert.False(wall.enabled);
+            Assert.True(Lit(7.5f, -3.5f));
+            Assert.False(InShadow(7.5f, -3.5f));
+            GameObject.Find("reset").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Host.RunUntil(() => gameStarts > 1, 3));
+            Assert.True(wall.enabled);
+        }
+
+        [Fact]
+        public void ArcPathClampsToItsSpanAndMoveFacesTheCentre()
+        {
+            var path = new GameObject("path", typeof(ArcPath)).GetComponent<ArcPath>();
+            path.transform.position = new Vector3(0, 1);
+            path.transform.rotation = Quaternion.Euler(0, 0, 90);
+            Near(new Vector3(-3, 1), path.GetClosestPoint(new Vector3(-5, -3)));
+            Near(new Vector3(3, 1), path.GetClosestPoint(new Vector3(5, -3)));
+            Near(new Vector3(0, 4), path.GetClosestPoint(new Vector3(0, 9)));
+            var obj = new GameObject("obj").transform;
+            path.Move(obj, new Vector3(5, -3));
+            Near(new Vector3(3, 1), obj.position);
+            Near(Vector3.left, obj.TransformDirection(Vector3.down));
+        }
+
+        [Fact]
+        public void LoopPathMovesTheShortWayAcrossTheSeam()
+        {
+            var path = new GameObject("loop", typeof(ArcPath)).GetComponent<ArcPath>();
+            path.isLoop = true;
+            path.radius = 1;
+            EventManager.PostNotification(EventType.GameAwake);
+            var obj = new GameObject("obj").transform;
+            float from = 179.5f * Mathf.Deg2Rad, to = -170 * Mathf.Deg2Rad;
+            obj.position = new Vector3(Mathf.Cos(from), Mathf.Sin(from));
+            path.MoveTo(obj, new Vector3(Mathf.Cos(to), Mathf.Sin(to)), 1);
+            Near(new Vector3(Mathf.Cos(from + 0.02f), Mathf.Sin(from + 0.02f)), obj.position);
+            Assert.True(obj.position.y < 0);
+        }
+
+        [Fact]
+        public void PointInLightIsTheConeLessPlatformShadowsEdgesIncluded()
+        {
+            StartStage(0, 2);
+            Assert.True(Lit(-2, -3));
+            Assert.False(Lit(0, -3));
+            Assert.False(Lit(-7, -3));
+            Assert.True(LightsourcesManager.IsPointInLight(Source.polygon[0]));
+        }
+    }
+}

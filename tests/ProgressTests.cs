@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using GooglePlayGames;
+using GooglePlayGames.BasicApi;
+using ShadowPlay.Example;
+using ShadowPlay.Util;
+using UnityEngine;
+using Xunit;
+
+namespace ShadowPlay.Tests
+{
+    public class ProgressTests : GameTest
+    {
+        const string SAVE = "clearedstate.bin";
+        static T Manager<T>() where T : Component => GameObject.FindWithTag("manager").GetComponent<T>();
+        static byte[] Bytes(int[] state)
+        {
+            if (state == null) return null;
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, state.ToList());
+            return stream.ToArray();
+        }
+        static int[] Read(byte[] data) => ((List<int>)new BinaryFormatter().Deserialize(new MemoryStream(data))).ToArray();
+        static int[] SaveFile()
+        {
+            var path = Application.persistentDataPath + "/" + SAVE;
+            return File.Exists(path) ? Read(File.ReadAllBytes(path)) : null;
+        }
+        static int[] Cloud()
+        {
+            int[] state = null;
+            var games = PlayGamesPlatform.Instance.SavedGame;
+            games.OpenWithManualConflictResolution(SAVE, DataSource.ReadCacheOrNetwork, true, null, (s, m) => games.ReadBinaryData(m, (t, d) => state = Read(d)));
+            return state;
+        }
+        // Signs in and leaves a cloud copy, as another device would have.
+        static void CloudCopy(int[] state)
+        {
+            PlayGamesPlatform.signInForTests = true;
+            PlayGamesPlatform.Activate();
+            Social.localUser.Authenticate(_ => { });
+            CloudSaveAndAchievement.UploadFileToCloud(SAVE, Bytes(state));
+        }
+
+        [Fact]
+        public void SignInSyncsAchievementsAndKeepsHigherCloudProgress()
+        {
+            CloudCopy(new[] { 3, 0, 2, 1, 1 });
+            PlayGamesPlatform.signInForTests = false;
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            var cloud = Manager<CloudSaveAndAchievement>();
+            Assert.True(cloud.googlePlayButton.gameObject.activeSelf);
+            Assert.False(cloud.googleAchievementButton.gameObject.activeSelf);
+            Assert.Single(StageButtons(0), b => !b.interactable);
+
+            PlayGamesPlatform.signInForTests = true;
+            cloud.googlePlayButton.onClick.Invoke();
+            Assert.Equal(2, PlayGamesPlatform.Instance.GetAchievement("ACHIEVEMENT_ID_HALLOWEEN").CurrentSteps);
+            Assert.Equal(new[] { 3, 2, 2, 1, 1 }, SaveFile());
+            Assert.Equal(SaveFile(), Cloud());
+            Host.Step();
+            Assert.True(cloud == null);
+            cloud = Manager<CloudSaveAndAchievement>();
+            Assert.False(cloud.googlePlayButton.gameObject.activeSelf);
+            Assert.All(StageButtons(0), b => Assert.True(b.interactable));
+            Assert.Equal(3, StageButtons(1).Count(b => b.interactable));
+            cloud.googleAchievementButton.onClick.Invoke();
+            Assert.Equal(1, PlayGamesPlatform.achievementsUIShown);
+        }
+
+        [Theory]
+        [InlineData(new[] { 2, 0 }, new[] { 1, 3, 1 }, new[] { 2, 3, 1, 0, 0 })]
+        [InlineData(null, new[] { 1, 3, 1 }, new[] { 1, 3, 1, 0, 0 })]
+        [InlineData(new[] { 2, 0 }, null, new[] { 2, 0, 0, 0, 0 })]
+        public void ConflictingCloudVersionsMerge(int[] original, int[] other, int[] result)
+        {
+            File.WriteAllBytes(Application.persistentDataPath + "/" + SAVE, Bytes(new int[5]));
+            CloudCopy(original);
+            PlayGamesPlatform.AddConflictForTests(SAVE, Bytes(other));
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            Assert.Equal(result, SaveFile());
+            Assert.True(Manager<StageSelector>().stageSelecteInstantiated);
+        }
+
+        [Theory]
+        [InlineData(new[] { 3, 0, 2 }, new[] { 3, 2, 2, 1, 1 })]
+        [InlineData(new[] { 1, 0 }, null)]
+        [InlineData(new[] { 2, 2, 2, 1, 1, 4 }, new[] { 2, 2, 2, 1, 1, 4 })]
+        public void CloudStateComparison(int[] cloud, int[] saved)
+        {
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            var selector = Manager<StageSelector>();
+            selector.CompareAndApplyClearedStates(cloud.ToList());
+            Assert.Equal(saved, SaveFile());
+            Host.Step();
+            // The title is reloaded only when the cloud had more.
+            Assert.Equal(saved != null, selector == null);
+        }
+
+        [Fact]
+        public void NextStageRules()
+        {
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            ThemeButton(0).onClick.Invoke();
+            StageButtons(0)[0].onClick.Invoke();
+            Assert.False(StageSelector.IsNextStageExists(-1));
+            Assert.False(StageSelector.IsNextStageAvailable(-1));
+            Assert.Null(StageSelector.GetNextStageName(-1));
+            Assert.True(StageSelector.IsNextStageAvailable(1));
+
+            StageButtons(0)[2].onClick.Invoke();
+            Assert.True(StageSelector.IsNextStageExists(1));
+            Assert.False(StageSelector.IsNextStageAvailable(1));
+            Assert.Equal("Stage_1_4", StageSelector.GetNextStageName(1));
+            Assert.True(StageSelector.IsNextStageAvailable(1));
+            Assert.Equal("Stage_2_1", StageSelector.GetNextStageName(1));
+            // Theme 0's last stage is still locked.
+            Assert.True(StageSelector.IsNextStageExists(-1));
+            Assert.False(StageSelector.IsNextStageAvailable(-1));
+            Assert.Equal("Stage_1_4", StageSelector.GetNextStageName(-1));
+            Assert.True(StageSelector.IsNextStageAvailable(-1));
+            Assert.Equal("Stage_1_3", StageSelector.GetNextStageName(-1));
+
+            StageSelector.UnlockNextStage();
+            Assert.Equal(new[] { 3, 2, 2, 1, 1 }, SaveFile());
+            Assert.True(StageSelector.IsNextStageAvailable(1));
+            // Clearing an earlier stage again keeps the progress.
+            StageButtons(0)[0].onClick.Invoke();
+            StageSelector.UnlockNextStage();
+            Assert.Equal(new[] { 3, 2, 2, 1, 1 }, SaveFile());
+            // At a theme's last stage the whole theme counts as cleared.
+            StageButtons(0)[2].onClick.Invoke();
+            StageSelector.GetNextStageName(1);
+            StageSelector.UnlockNextStage();
+            Assert.Equal(new[] { 4, 2, 2, 1, 1 }, SaveFile());
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            Assert.All(StageButtons(0), b => Assert.True(b.interactable));
+            Assert.Equal(3, StageButtons(1).Count(b => b.interactable));
+
+            ThemeButton(4).onClick.Invoke();
+            StageButtons(4)[1].onClick.Invoke();
+            Assert.Equal("Stage_5_3", StageSelector.GetNextStageName(1));
+            Assert.False(StageSelector.IsNextStageExists(1));
+            Assert.False(StageSelector.IsNextStageAvailable(1));
+            Assert.Null(StageSelector.GetNextStageName(1));
+        }
+    }
+}
