@@ -49,7 +49,7 @@ namespace ShadowPlay.Tests
             var cover = GameObject.FindWithTag("ui").GetComponent<GameUIManager>().stageChangeSprite;
             Assert.False(cover.gameObject.activeSelf);
             Assert.Equal(0f, cover.fillAmount);
-            var ring = ball.transform.Find("highlight").gameObject;
+            var ring = ball.transform.GetChild(0).gameObject;
             Host.RunSeconds(0.8f);
             Assert.True(ring.activeSelf);
             Host.RunSeconds(0.1f);

@@ -31,7 +31,6 @@ namespace UnityEngine
         public WrapMode wrapMode;
         public bool isPlaying { get; private set; }
         public bool Play() => isPlaying = true;
-        public bool Play(string animation) => isPlaying = true;
         public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : states[name] = new AnimationState();
         protected internal override void OnCloned(Component original)
         {

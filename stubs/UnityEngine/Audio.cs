@@ -8,8 +8,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop, mute;
-        public float volume = 1, pitch = 1;
+        public bool loop;
         public bool isPlaying { get; private set; }
         public void Play()
         {
@@ -18,12 +17,10 @@ namespace UnityEngine
                 Host.OnSoundPlayed(clip);
         }
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
         public void PlayOneShot(AudioClip clip) => Host.OnSoundPlayed(clip);
     }
 
     public class AudioLowPassFilter : Behaviour
     {
-        public float cutoffFrequency = 5000;
     }
 }

@@ -131,7 +131,6 @@ namespace UnityEngine
     {
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public int fingerId { get; set; }
     }
 
     public static class Input
@@ -166,7 +165,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !lastKeys.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !keys.Contains(key) && lastKeys.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
     }
 
@@ -187,7 +185,6 @@ namespace UnityEngine
 
     public class AsyncOperation
     {
-        public bool isDone => Host.pendingScene < 0;
     }
 
     public static class Application
@@ -206,8 +203,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine(message);
-        public static void LogError(object message) => Console.WriteLine(message);
         public static void LogException(Exception e)
         {
             Host.exceptions.Add(e);

@@ -7,7 +7,6 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger;
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
         public Bounds bounds
@@ -165,7 +164,7 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float angularVelocity, gravityScale = 1, mass = 1;
+        public float angularVelocity, mass = 1;
         public bool simulated = true;
 
         public void AddForce(Vector2 force) => velocity += force / mass * Time.fixedDeltaTime;
@@ -224,7 +223,7 @@ namespace UnityEngine
         {
             foreach (var rb in Engine.All<Rigidbody2D>().Where(r => r.simulated))
             {
-                rb.velocity += gravity * rb.gravityScale * dt;
+                rb.velocity += gravity * dt;
                 rb.transform.position += (Vector3)(rb.velocity * dt);
             }
         }

@@ -35,7 +35,7 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[2];
-        public float widthMultiplier = 1, startWidth = 1, endWidth = 1;
+        public float widthMultiplier = 1, startWidth = 1;
         public bool loop;
         public int numCapVertices;
         public Color startColor = Color.white, endColor = Color.white;

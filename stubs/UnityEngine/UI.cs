@@ -5,14 +5,12 @@ using UnityEngine.Events;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 a);
     public delegate void UnityAction<T0, T1>(T0 a, T1 b);
 
     public class UnityEvent
     {
         List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke()
         {
             foreach (var call in calls.ToArray())
@@ -88,7 +86,7 @@ namespace UnityEngine.UI
 
     public struct RectOffset
     {
-        public int left, right, top, bottom;
+        public int left, right;
     }
 
     public class LayoutGroup : Behaviour
