@@ -110,6 +110,7 @@ namespace ShadowPlay.Example
             var cover = UI("cover", ui.transform, 1920, 1080, typeof(Image)).GetComponent<Image>();
             var optionPanel = UI("options", ui.transform, 600, 400, typeof(Canvas));
             Option(optionPanel.transform, options);
+            Button("resetProgress", optionPanel.transform, options, StageSelector.ClearClearState);
             var credit = UI("credit", ui.transform, 600, 400, typeof(Canvas));
             UI("text", credit.transform, 600, 400, typeof(Text));
             optionPanel.GetComponent<Canvas>().enabled = credit.GetComponent<Canvas>().enabled = false;

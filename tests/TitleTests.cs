@@ -121,7 +121,15 @@ namespace ShadowPlay.Tests
             var ball = GameObject.FindWithTag("ball").GetComponent<Collider2D>();
             foreach (var name in new[] { "star", "jumppad", "switch" })
                 GameObject.Find(name).SendMessage("OnTriggerEnter2D", ball);
-            Assert.Equal(new[] { "Title", "StageIn", "ButtonClick", "StageOut", "ButtonClick", "Christmas", "StageIn", "StarGet", "Jumppad", "SwitchPass" }, Host.sounds);
+            ball.SendMessage("OnCollisionEnter2D", new Collision2D(GameObject.Find("platform").GetComponent<Collider2D>()));
+            var source = GameObject.Find("source");
+            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(-3, 1));
+            for (int i = 0; i < 4; i++)
+            {
+                source.SendMessage("OnMouseDrag");
+                Host.Step();
+            }
+            Assert.Equal(new[] { "Title", "StageIn", "ButtonClick", "StageOut", "ButtonClick", "Christmas", "StageIn", "StarGet", "Jumppad", "SwitchPass", "BallBump", "LightsourceDrag" }, Host.sounds);
         }
 
         [Fact]
@@ -138,7 +146,7 @@ namespace ShadowPlay.Tests
             Host.Step();
             Assert.Equal("T1,T2,T3,4", Labels(0));
             var selector = Manager<StageSelector>();
-            StageSelector.ClearClearState();
+            Click("resetProgress");
             Assert.False(File.Exists(save));
             Host.Step();
             Assert.True(selector == null);
