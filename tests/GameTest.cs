@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using ShadowPlay.Example;
 using UnityEngine;
 using UnityEngine.UI;
@@ -67,6 +68,44 @@ namespace ShadowPlay.Tests
         // The stage buttons, unlocked and locked, of a theme's window, whether shown or not.
         protected static Button[] StageButtons(int theme) =>
             GameObject.Find("themeSelect").GetComponentsInChildren<GridLayoutGroup>(true)[theme].GetComponentsInChildren<Button>(true);
+
+        // Drags the light source toward the world point (x, 1), one drag message a frame, until done or for the
+        // given frames.
+        protected static void Drag(float x, Func<bool> done = null, int frames = 100)
+        {
+            var source = GameObject.Find("source");
+            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 1));
+            Host.Step();
+            for (int i = 0; i < frames && !(done?.Invoke() ?? false); i++)
+            {
+                source.SendMessage("OnMouseDrag");
+                Host.Step();
+            }
+            source.SendMessage("OnMouseUp");
+        }
+
+        protected const string SAVE = "clearedstate.bin";
+        protected static byte[] Bytes(int[] state)
+        {
+            if (state == null) return null;
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, state.ToList());
+            return stream.ToArray();
+        }
+        protected static int[] Read(byte[] data) => ((List<int>)new BinaryFormatter().Deserialize(new MemoryStream(data))).ToArray();
+        protected static int[] SaveFile()
+        {
+            var path = Application.persistentDataPath + "/" + SAVE;
+            return File.Exists(path) ? Read(File.ReadAllBytes(path)) : null;
+        }
+        // The cloud copy of the save, as the signed-in stand-in keeps it.
+        protected static int[] Cloud()
+        {
+            int[] state = null;
+            var games = GooglePlayGames.PlayGamesPlatform.Instance.SavedGame;
+            games.OpenWithManualConflictResolution(SAVE, GooglePlayGames.BasicApi.DataSource.ReadCacheOrNetwork, true, null, (s, m) => games.ReadBinaryData(m, (t, d) => state = Read(d)));
+            return state;
+        }
 
         // A key held for one frame, then released for one.
         protected static void Press(KeyCode key)

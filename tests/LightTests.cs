@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using ClipperLib;
 using UnityEngine;
@@ -19,18 +18,6 @@ namespace ShadowPlay.Tests
         }
         static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{expected} != {actual}");
 
-        // Drags the source toward the world point (x, 1), one drag message a frame, until done or for the given frames.
-        static void Drag(float x, Func<bool> done = null, int frames = 100)
-        {
-            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 1));
-            Host.Step();
-            for (int i = 0; i < frames && !(done?.Invoke() ?? false); i++)
-            {
-                Source.SendMessage("OnMouseDrag");
-                Host.Step();
-            }
-            Source.SendMessage("OnMouseUp");
-        }
 
         [Fact]
         public void StageStartBuildsOutlinesCountsPausesRevealsAndFocuses()

@@ -1,9 +1,6 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
 using ShadowPlay.Example;
 using ShadowPlay.Util;
 using UnityEngine;
@@ -23,8 +20,6 @@ namespace ShadowPlay.Tests
         static Collider2D BallCollider => Ball.rigid.GetComponent<CircleCollider2D>();
         static bool Muffled => GameObject.Find("BGM").GetComponent<AudioLowPassFilter>().enabled;
         static string SceneName => SceneManager.GetActiveScene().name;
-        static List<int> Load(Stream s) => (List<int>)new BinaryFormatter().Deserialize(s);
-        static string SaveFile => Application.persistentDataPath + "/clearedstate.bin";
         static void Near(Vector2 expected, Vector2 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{expected} != {actual}");
 
         [Fact]
@@ -83,13 +78,7 @@ namespace ShadowPlay.Tests
             StartStage(0, 2);
             var source = GameObject.Find("source");
             var start = source.transform.position;
-            for (int i = 0; i < 10; i++)
-            {
-                Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(-2.1f, 3.1f));
-                Host.Step();
-                source.SendMessage("OnMouseDrag");
-            }
-            source.SendMessage("OnMouseUp");
+            Drag(-3, frames: 10);
             Assert.True((source.transform.position - start).magnitude > 0.3f);
             var star = GameObject.FindWithTag("star");
             star.SendMessage("OnTriggerEnter2D", BallCollider);
@@ -143,11 +132,8 @@ namespace ShadowPlay.Tests
             Assert.False(stars[0].activeSelf);
             stars[1].SendMessage("OnTriggerEnter2D", BallCollider);
             Assert.True(Host.RunUntil(() => gameStarts == 2, 3));
-            var expected = new List<int> { 3, 2, 2, 1, 1 };
-            using (var f = File.OpenRead(SaveFile)) Assert.Equal(expected, Load(f));
-            var cloud = PlayGamesPlatform.Instance.SavedGame;
-            cloud.OpenWithManualConflictResolution("clearedstate.bin", DataSource.ReadCacheOrNetwork, true, null,
-                (s, m) => cloud.ReadBinaryData(m, (r, data) => Assert.Equal(expected, Load(new MemoryStream(data)))));
+            Assert.Equal(new[] { 3, 2, 2, 1, 1 }, SaveFile());
+            Assert.Equal(SaveFile(), Cloud());
             Assert.Equal(3, PlayGamesPlatform.Instance.GetAchievement("ACHIEVEMENT_ID_HALLOWEEN").CurrentSteps);
             Assert.Equal(Scenes.STAGE, SceneName);
             Assert.StartsWith("Stage_1_4", Ball.rigid.transform.root.name);
@@ -158,7 +144,7 @@ namespace ShadowPlay.Tests
         [Fact]
         public void ClearingLastStageReturnsToTitle()
         {
-            using (var f = File.Create(SaveFile)) new BinaryFormatter().Serialize(f, new List<int> { 3, 3, 3, 2, 2 });
+            File.WriteAllBytes(Application.persistentDataPath + "/" + SAVE, Bytes(new[] { 3, 3, 3, 2, 2 }));
             StartStage(4, 2);
             foreach (var star in GameObject.FindGameObjectsWithTag("star")) star.SendMessage("OnTriggerEnter2D", BallCollider);
             Assert.True(Host.RunUntil(() => SceneName == Scenes.TITLE, 3));

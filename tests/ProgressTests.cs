@@ -1,9 +1,6 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
 using ShadowPlay.Example;
 using ShadowPlay.Util;
 using UnityEngine;
@@ -13,28 +10,7 @@ namespace ShadowPlay.Tests
 {
     public class ProgressTests : GameTest
     {
-        const string SAVE = "clearedstate.bin";
         static T Manager<T>() where T : Component => GameObject.FindWithTag("manager").GetComponent<T>();
-        static byte[] Bytes(int[] state)
-        {
-            if (state == null) return null;
-            var stream = new MemoryStream();
-            new BinaryFormatter().Serialize(stream, state.ToList());
-            return stream.ToArray();
-        }
-        static int[] Read(byte[] data) => ((List<int>)new BinaryFormatter().Deserialize(new MemoryStream(data))).ToArray();
-        static int[] SaveFile()
-        {
-            var path = Application.persistentDataPath + "/" + SAVE;
-            return File.Exists(path) ? Read(File.ReadAllBytes(path)) : null;
-        }
-        static int[] Cloud()
-        {
-            int[] state = null;
-            var games = PlayGamesPlatform.Instance.SavedGame;
-            games.OpenWithManualConflictResolution(SAVE, DataSource.ReadCacheOrNetwork, true, null, (s, m) => games.ReadBinaryData(m, (t, d) => state = Read(d)));
-            return state;
-        }
         // Signs in and leaves a cloud copy, as another device would have.
         static void CloudCopy(int[] state)
         {

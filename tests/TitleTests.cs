@@ -122,13 +122,7 @@ namespace ShadowPlay.Tests
             foreach (var name in new[] { "star", "jumppad", "switch" })
                 GameObject.Find(name).SendMessage("OnTriggerEnter2D", ball);
             ball.SendMessage("OnCollisionEnter2D", new Collision2D(GameObject.Find("platform").GetComponent<Collider2D>()));
-            var source = GameObject.Find("source");
-            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(-3, 1));
-            for (int i = 0; i < 4; i++)
-            {
-                source.SendMessage("OnMouseDrag");
-                Host.Step();
-            }
+            Drag(-3, frames: 4);
             Assert.Equal(new[] { "Title", "StageIn", "ButtonClick", "StageOut", "ButtonClick", "Christmas", "StageIn", "StarGet", "Jumppad", "SwitchPass", "BallBump", "LightsourceDrag" }, Host.sounds);
         }
 
