@@ -111,6 +111,7 @@ namespace UnityEngine
             Engine.coroutines.Clear();
             Engine.toDestroy.Clear();
             scenes.Clear();
+            foreach (var prefab in prefabs.Values) Engine.DestroyNow(prefab);
             prefabs.Clear();
             sounds.Clear();
             exceptions.Clear();
