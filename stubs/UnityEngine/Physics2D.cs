@@ -42,12 +42,11 @@ namespace UnityEngine
 
         static float Cross(Vector2 a, Vector2 b) => a.x * b.y - a.y * b.x;
 
-        // Distance t along the unit direction d to the shape (0 when o is inside) and the normal there.
-        internal virtual bool Cast(Vector2 o, Vector2 d, out float t, out Vector2 n)
+        // Distance t along the unit direction d to the shape (0 when o is inside).
+        internal virtual bool Cast(Vector2 o, Vector2 d, out float t)
         {
             var shape = Shape();
             t = float.PositiveInfinity;
-            n = -d;
             bool inside = false;
             foreach (var path in shape)
             {
@@ -61,19 +60,11 @@ namespace UnityEngine
                         continue;
                     float ti = Cross(ao, s) / den, u = Cross(ao, d) / den;
                     if (ti >= 0 && u >= 0 && u <= 1 && ti < t)
-                    {
                         t = ti;
-                        n = new Vector2(s.y, -s.x).normalized;
-                        if (Vector2.Dot(n, d) > 0)
-                            n = -n;
-                    }
                 }
             }
             if (inside)
-            {
                 t = 0;
-                n = -d;
-            }
             return inside || !float.IsInfinity(t);
         }
     }
@@ -109,18 +100,14 @@ namespace UnityEngine
             b = c + r;
         }
 
-        internal override bool Cast(Vector2 o, Vector2 d, out float t, out Vector2 n)
+        internal override bool Cast(Vector2 o, Vector2 d, out float t)
         {
             Vector2 c = World(Vector2.zero), oc = o - c;
             float r = R, b = Vector2.Dot(oc, d), cc = oc.sqrMagnitude - r * r, disc = b * b - cc;
             t = 0;
-            n = -d;
             if (cc <= 0)
                 return true;
-            if (disc < 0 || (t = -b - Mathf.Sqrt(disc)) < 0)
-                return false;
-            n = (o + d * t - c).normalized;
-            return true;
+            return disc >= 0 && (t = -b - Mathf.Sqrt(disc)) >= 0;
         }
     }
 
@@ -172,18 +159,15 @@ namespace UnityEngine
 
     public struct RaycastHit2D
     {
-        public Vector2 point, normal;
+        public Vector2 point;
         public float distance;
         public Collider2D collider;
 
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public class Collision2D
     {
         public Collider2D collider { get; }
-        public GameObject gameObject => collider.gameObject;
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
 
         public Collision2D(Collider2D collider) => this.collider = collider;
     }
@@ -191,10 +175,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Lightsource" };
-        public int value;
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
 
@@ -213,8 +193,8 @@ namespace UnityEngine
             var d = direction.normalized;
             foreach (var c in Engine.All<Collider2D>())
             {
-                if ((layerMask & 1 << c.gameObject.layer) != 0 && c.Cast(origin, d, out var t, out var n) && t <= distance && (hit.collider == null || t < hit.distance))
-                    hit = new RaycastHit2D { point = origin + d * t, normal = n, distance = t, collider = c };
+                if ((layerMask & 1 << c.gameObject.layer) != 0 && c.Cast(origin, d, out var t) && t <= distance && (hit.collider == null || t < hit.distance))
+                    hit = new RaycastHit2D { point = origin + d * t, distance = t, collider = c };
             }
             return hit;
         }
