@@ -162,7 +162,6 @@ namespace UnityEngine
         public Vector2 point;
         public float distance;
         public Collider2D collider;
-
     }
 
     public class Collision2D
