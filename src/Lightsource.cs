@@ -21,6 +21,7 @@ namespace ShadowPlay
         private enum MouseState { selected, unselected, hover };
         private MouseState mouseState = MouseState.unselected;
         private LineRenderer lineToArcPath;
+        private Mesh lightMesh;
 
         private Vector3AngleComparer comp;
         private int layerMask;
@@ -241,7 +242,8 @@ namespace ShadowPlay
             var color = GameManager.IsPhysicsPaused ? GameManager.colorWhenDisabled : GameManager.colorWhenEnabled;
             var needToCheck = true;
 
-            if (!CheckBallInLight())
+            // A source with no path cannot be moved back, so its light is rebuilt as it stands.
+            if (attachedTo != null && !CheckBallInLight())
             {
                 var prev = prevPos;
                 var curr = transform.position;
@@ -288,6 +290,9 @@ namespace ShadowPlay
                 }
                 else
                 {
+                    // The source goes back to the last midpoint that kept the ball lit.
+                    attachedTo.Move (transform, prev);
+                    mesh = GetMesh();
                     ballBumpSFXPlayed = false;
                 }
             }
@@ -335,7 +340,12 @@ namespace ShadowPlay
 
             points.Add((Vector2)transform.position);
             var pos = (Vector3)(Vector2)transform.parent.transform.position;
-            var mesh = new Mesh();
+            // One mesh per source is cleared and refilled on every rebuild.
+            if (lightMesh == null)
+            {
+                lightMesh = new Mesh();
+            }
+            var mesh = lightMesh;
             mesh.Clear();
             var pointArray = points.ToArray();
             for (int i = 0; i < pointArray.Length; i++)

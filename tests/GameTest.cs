@@ -69,12 +69,12 @@ namespace ShadowPlay.Tests
         protected static Button[] StageButtons(int theme) =>
             GameObject.Find("themeSelect").GetComponentsInChildren<GridLayoutGroup>(true)[theme].GetComponentsInChildren<Button>(true);
 
-        // Drags the light source toward the world point (x, 1), one drag message a frame, until done or for the
+        // Drags the light source toward the world point (x, y), one drag message a frame, until done or for the
         // given frames.
-        protected static void Drag(float x, Func<bool> done = null, int frames = 100)
+        protected static void Drag(float x, Func<bool> done = null, int frames = 100, float y = 1)
         {
             var source = GameObject.Find("source");
-            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 1));
+            Host.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, y));
             Host.Step();
             for (int i = 0; i < frames && !(done?.Invoke() ?? false); i++)
             {

@@ -17,6 +17,25 @@ namespace ShadowPlay.Tests
             return Enumerable.Range(0, s.pathCount).Count(i => Clipper.PointInPolygon(P(x, y), s.GetPath(i).Select(v => P(v.x, v.y)).ToList()) != 0) % 2 == 1;
         }
         static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{expected} != {actual}");
+        // The eight rim points that the drag check samples, at 90% of the ball's radius.
+        static bool BallLit()
+        {
+            var ball = Ball.rigid.transform;
+            float r = Ball.radius * ball.localScale.x * 0.9f;
+            return Enumerable.Range(0, 8).All(i => Lit(ball.position.x + r * Mathf.Cos(i * Mathf.PI / 4), ball.position.y + r * Mathf.Sin(i * Mathf.PI / 4)));
+        }
+        // Drags one frame at a time toward the left end until a move is halved back; returns that move's length.
+        static float DragUntilHalvedBack(Lightsource s)
+        {
+            float step = 1;
+            for (int i = 0; i < 100 && step > 0.059f; i++)
+            {
+                var before = s.transform.position;
+                Drag(-3, frames: 1);
+                step = (s.transform.position - before).magnitude;
+            }
+            return step;
+        }
 
 
         [Fact]
@@ -58,15 +77,12 @@ namespace ShadowPlay.Tests
             // One frame at speed 3 on radius 3 turns 0.02 rad toward the left.
             Near(new Vector3(-3 * Mathf.Sin(0.02f), 1 + 3 * Mathf.Cos(0.02f)), s.transform.position);
             Assert.Equal(P(s.transform.position.x, s.transform.position.y), s.polygon.Last());
-            Near(s.transform.position, s.GetComponentInParent<MeshFilter>().mesh.vertices.Last());
-            float step = 1;
-            for (int i = 0; i < 100 && step > 0.059f; i++)
-            {
-                var before = s.transform.position;
-                Drag(-3, frames: 1);
-                step = (s.transform.position - before).magnitude;
-            }
-            Assert.InRange(step, 0.001f, 0.05f);
+            var filter = s.GetComponentInParent<MeshFilter>();
+            var mesh = filter.mesh;
+            Near(s.transform.position, mesh.vertices.Last());
+            Assert.InRange(DragUntilHalvedBack(s), 0.001f, 0.05f);
+            // Every rebuild refills the light's one mesh.
+            Assert.Same(mesh, filter.mesh);
             Assert.DoesNotContain("BallBump", Host.sounds);
             var stop = s.transform.position;
             Drag(-3, frames: 1);
@@ -77,6 +93,18 @@ namespace ShadowPlay.Tests
             Press(KeyCode.Space);
             Drag(3, frames: 3);
             Assert.Equal(stop, s.transform.position);
+        }
+
+        [Fact]
+        public void HalvedBackMoveEndsAtTheLastMidpointThatKeptTheBallLit()
+        {
+            StartStage(0, 2);
+            var s = Source;
+            // From 0.012 rad left of the top the last halving step of the blocked move is itself in shadow.
+            Drag(-0.072f, frames: 1, y: 7);
+            Assert.InRange(DragUntilHalvedBack(s), 0.001f, 0.05f);
+            Assert.Equal(P(s.transform.position.x, s.transform.position.y), s.polygon.Last());
+            Assert.True(BallLit());
         }
 
         [Fact]
@@ -127,6 +155,14 @@ namespace ShadowPlay.Tests
             GameObject.Find("reset").GetComponent<Button>().onClick.Invoke();
             Assert.True(Host.RunUntil(() => gameStarts > 1, 3));
             Assert.True(wall.enabled);
+            // A light with no path is rebuilt when the walls open, though the ball sits in shadow.
+            Drag(-3, () => Source.transform.position.x < -2.1f);
+            Source.attachedTo = null;
+            Ball.rigid.transform.position = new Vector3(0, 3);
+            GameObject.Find("switch").SendMessage("OnTriggerEnter2D", Ball.rigid.GetComponent<CircleCollider2D>());
+            Host.Step();
+            Assert.False(wall.enabled);
+            Assert.True(Lit(7.5f, -3.5f));
         }
 
         [Fact]
