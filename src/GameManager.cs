@@ -172,7 +172,8 @@ namespace ShadowPlay {
         private static void RemoveRedundancies(Scene scene, LoadSceneMode loadSceneMode){
             for(int i=resetFuncs.Count-1; 0<=i; --i){
                 OnGameReset func = resetFuncs[i];
-                if(null == func){
+                // Drops delegates whose target object has been destroyed, as ResetGame skips them.
+                if(null == func || null == func.Target || func.Target.Equals(null)){
                     resetFuncs.RemoveAt(i);
                 }
             }

@@ -228,7 +228,7 @@ namespace ShadowPlay
             }
 
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/" + CLEARED_STATE_NAME, FileMode.Open);
+            using FileStream file = File.Open(Application.persistentDataPath + "/" + CLEARED_STATE_NAME, FileMode.Open);
             state = (List<int>)bf.Deserialize(file);
             file.Close();
 

@@ -47,6 +47,32 @@ namespace ShadowPlay.Tests
             Assert.Equal(1, PlayGamesPlatform.achievementsUIShown);
         }
 
+        [Fact]
+        public void SignInAfterAFailureWithAnEmptyCloudKeepsOneWindow()
+        {
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            PlayGamesPlatform.signInForTests = true;
+            Manager<CloudSaveAndAchievement>().googlePlayButton.onClick.Invoke();
+            Assert.Equal(5, GameObject.Find("content").transform.childCount);
+        }
+
+        [Fact]
+        public void SignInAnsweredAfterTheTitleReloadsAppliesToTheNewTitle()
+        {
+            CloudCopy(new[] { 3, 0, 2, 1, 1 });
+            PlayGamesPlatform.holdSignInForTests = true;
+            Host.LoadScene(Scenes.TITLE);
+            Host.Step();
+            GameObject.Find("resetProgress").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Host.Step();
+            PlayGamesPlatform.holdSignInForTests = false;
+            Social.localUser.Authenticate(PlayGamesPlatform.heldSignInForTests);
+            Host.Step();
+            Assert.Equal(new[] { 3, 2, 2, 1, 1 }, SaveFile());
+            Assert.All(StageButtons(0), b => Assert.True(b.interactable));
+        }
+
         [Theory]
         [InlineData(new[] { 2, 0 }, new[] { 1, 3, 1 }, new[] { 2, 3, 1, 0, 0 })]
         [InlineData(null, new[] { 1, 3, 1 }, new[] { 1, 3, 1, 0, 0 })]

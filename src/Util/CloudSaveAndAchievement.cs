@@ -118,7 +118,7 @@ namespace ShadowPlay.Util
                     StageSelector.CheckAchievement();
                     // On success the stage window is built by the cloud load path, which builds it
                     // on each failure branch and on empty data.
-                    LoadClearedStateFromCloud("clearedstate.bin");
+                    manager.LoadClearedStateFromCloud("clearedstate.bin");
                 }
                 else
                 {
@@ -126,9 +126,9 @@ namespace ShadowPlay.Util
                     manager.googlePlayButton.gameObject.SetActive(true);
                     manager.googleAchievementButton.gameObject.SetActive(false);
 
-                    if (!stageSelector.stageSelecteInstantiated)
+                    if (!manager.stageSelector.stageSelecteInstantiated)
                     {
-                        stageSelector.InstantiateStageSelectWindow();
+                        manager.stageSelector.InstantiateStageSelectWindow();
                     }
                 }
             });
@@ -199,6 +199,10 @@ namespace ShadowPlay.Util
             // this call is required for LoadClearedStateFromCloud
             GooglePlayGames.PlayGamesPlatform.Instance.SavedGame.OpenWithManualConflictResolution(filename, GooglePlayGames.BasicApi.DataSource.ReadCacheOrNetwork, true, ResolveConflict, (status, metadata) =>
             {
+                if (status != SavedGameRequestStatus.Success)
+                {
+                    return;
+                }
                 Debug.Log("Commiting update...");
                 GooglePlayGames.PlayGamesPlatform.Instance.SavedGame.CommitUpdate(metadata, new SavedGameMetadataUpdate.Builder().Build(), data, (s, m) =>
                 {
@@ -218,13 +222,13 @@ namespace ShadowPlay.Util
 
             Debug.Log("Resolving conflict...");
             // case case of resolving
-            if (originalData == null)
+            if (originalData == null || originalData.Length == 0)
             {
                 // back to the final version
                 resolver.ChooseMetadata(unmerged);
                 return;
             }
-            else if (unmergedData == null)
+            else if (unmergedData == null || unmergedData.Length == 0)
             {
                 // back to the initial version
                 resolver.ChooseMetadata(original);
@@ -325,11 +329,14 @@ namespace ShadowPlay.Util
                     return;
                 }
 
-                // An empty file means there is no cloud save yet, so the window is built without
-                // applying anything.
+                // An empty file means there is no cloud save yet, so the window is built, unless it
+                // already is, without applying anything.
                 if (data == null || data.Length == 0)
                 {
-                    stageSelector.InstantiateStageSelectWindow();
+                    if (!stageSelector.stageSelecteInstantiated)
+                    {
+                        stageSelector.InstantiateStageSelectWindow();
+                    }
                     return;
                 }
 

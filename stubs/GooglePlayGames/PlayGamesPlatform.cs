@@ -12,6 +12,9 @@ namespace GooglePlayGames
     {
         // Test-only switch: Authenticate signs in only while this is set.
         public static bool signInForTests;
+        // Test-only: while holdSignInForTests is set, Authenticate keeps its callback in heldSignInForTests unanswered.
+        public static bool holdSignInForTests;
+        public static Action<bool> heldSignInForTests;
         public static int achievementsUIShown;
 
         private static PlayGamesPlatform instance;
@@ -70,6 +73,11 @@ namespace GooglePlayGames
 
             public void Authenticate(Action<bool> callback)
             {
+                if (holdSignInForTests)
+                {
+                    heldSignInForTests = callback;
+                    return;
+                }
                 signedIn = signInForTests;
                 callback(signedIn);
             }
