@@ -256,10 +256,10 @@ namespace ShadowPlay {
             // here.
             StartCoroutine(EndGame((int)param[0]));
         }
-        private void OnGamePause(EventType eventType, Component sener = null, params object [] param){
+        private void OnGamePause(EventType eventType, Component sender = null, params object [] param){
             isInputAble = false;
         }
-        private void OnGameResume(EventType eventType, Component sener = null, params object [] param){
+        private void OnGameResume(EventType eventType, Component sender = null, params object [] param){
             isInputAble = true;
         }
     }

@@ -422,12 +422,12 @@ namespace ShadowPlay
 
             var cam = Camera.main;
             var camWidth = cam.pixelWidth;
-            var camHeigth = cam.pixelHeight;
+            var camHeight = cam.pixelHeight;
 
             // Rays toward the four screen corners bound the light where no platform blocks it.
             list.AddRange(GetIntersections(cam.ScreenToWorldPoint(new Vector2(0, 0))));
-            list.AddRange(GetIntersections(cam.ScreenToWorldPoint(new Vector2(0, camHeigth))));
-            list.AddRange(GetIntersections(cam.ScreenToWorldPoint(new Vector2(camWidth, camHeigth))));
+            list.AddRange(GetIntersections(cam.ScreenToWorldPoint(new Vector2(0, camHeight))));
+            list.AddRange(GetIntersections(cam.ScreenToWorldPoint(new Vector2(camWidth, camHeight))));
             list.AddRange(GetIntersections(cam.ScreenToWorldPoint(new Vector2(camWidth, 0))));
 
             if (limitAngle)

@@ -43,14 +43,14 @@ namespace ShadowPlay
         public float percentToNext = 0.2f;
 
         [HideInInspector]
-        public bool stageSelecteInstantiated = false;
+        public bool stageSelectInstantiated = false;
 
         List<KeyValuePair<string, Text>> texts = new List<KeyValuePair<string, Text>>();
 
         private static List<KeyValuePair<string, List<string>>> sceneList;
         private static List<int> clearedState;
 
-        private int _Selected;
+        private int _selected;
         private float step;
 
         private RectTransform leftButtonRect;
@@ -64,10 +64,10 @@ namespace ShadowPlay
 
         private int Selected
         {
-            get => _Selected;
+            get => _selected;
             set
             {
-                _Selected = value;
+                _selected = value;
                 leftButton.gameObject.SetActive(value == 0 ? false : true);
                 rightButton.gameObject.SetActive(value == (scrollContent.childCount - 1) ? false : true);
             }
@@ -360,7 +360,7 @@ namespace ShadowPlay
             Selected += (int)Mathf.Sign(dir);
         }
 
-        public void CalcuatePaddingAndWidth()
+        public void CalculatePaddingAndWidth()
         {
             int canvasWidth = (int)GameObject.FindWithTag("ui").GetComponent<CanvasScaler>().referenceResolution.x;
             float width = scrollContent.GetChild(0).GetComponent<RectTransform>().rect.width;
@@ -413,13 +413,13 @@ namespace ShadowPlay
                 Debug.Log("setting local clearedstate to cloud's");
                 clearedState = new List<int>(finalState);
                 SaveClearState(clearedState);
-                if (stageSelecteInstantiated)
+                if (stageSelectInstantiated)
                 {
                     SceneManager.LoadSceneAsync("Title(Maybe)");
                 }
             }
 
-            if (!stageSelecteInstantiated)
+            if (!stageSelectInstantiated)
             {
                 InstantiateStageSelectWindow();
             }
@@ -503,10 +503,10 @@ namespace ShadowPlay
                 }
             }
 
-            CalcuatePaddingAndWidth();
+            CalculatePaddingAndWidth();
             RefreshTexts(EventType.LanguageChange);
 
-            stageSelecteInstantiated = true;
+            stageSelectInstantiated = true;
             Debug.Log("Done instantiating stage select window.");
         }
 
@@ -526,7 +526,7 @@ namespace ShadowPlay
         private IEnumerator WaitForInstantiate()
         {
             loadingCanvas.enabled = true;
-            while (!stageSelecteInstantiated)
+            while (!stageSelectInstantiated)
             {
                 loadingImage.rectTransform.Rotate(0, 0, -180 * Time.deltaTime);
                 yield return new WaitForEndOfFrame();

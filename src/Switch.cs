@@ -18,7 +18,7 @@ namespace ShadowPlay
         new private Animation animation;
         private SpriteRenderer[] wallEnabledSprites;
         private SpriteRenderer switchEnabledSprite;
-        private bool actived = false;
+        private bool activated = false;
 
         void Awake()
         {
@@ -54,12 +54,12 @@ namespace ShadowPlay
 
         void OnTriggerEnter2D(Collider2D collision)
         {
-            if (collision.CompareTag("ball") && !actived)
+            if (collision.CompareTag("ball") && !activated)
             {
                 SoundPlayer.PlaySFX(SFX.SwitchPass);
                 animation["SwitchIdle"].time %= animation["SwitchIdle"].length;
                 animation.wrapMode = WrapMode.Once;
-                actived = true;
+                activated = true;
                 switchEnabledSprite.enabled = true;
 
                 foreach (var w in attachedWalls)
@@ -95,7 +95,7 @@ namespace ShadowPlay
         {
             animation.wrapMode = WrapMode.Loop;
             animation.Play();
-            actived = false;
+            activated = false;
             switchEnabledSprite.enabled = false;
 
             foreach (var w in attachedWalls)

@@ -85,7 +85,7 @@ namespace ShadowPlay.Tests
             Host.LoadScene(Scenes.TITLE);
             Host.Step();
             Assert.Equal(result, SaveFile());
-            Assert.True(Manager<StageSelector>().stageSelecteInstantiated);
+            Assert.True(Manager<StageSelector>().stageSelectInstantiated);
         }
 
         [Theory]

@@ -126,7 +126,7 @@ namespace ShadowPlay.Util
                     manager.googlePlayButton.gameObject.SetActive(true);
                     manager.googleAchievementButton.gameObject.SetActive(false);
 
-                    if (!manager.stageSelector.stageSelecteInstantiated)
+                    if (!manager.stageSelector.stageSelectInstantiated)
                     {
                         manager.stageSelector.InstantiateStageSelectWindow();
                     }
@@ -287,7 +287,7 @@ namespace ShadowPlay.Util
             if (!Social.localUser.authenticated)
             {
                 Debug.Log("Not authenticated.");
-                if (!stageSelector.stageSelecteInstantiated)
+                if (!stageSelector.stageSelectInstantiated)
                 {
                     stageSelector.InstantiateStageSelectWindow();
                 }
@@ -308,7 +308,7 @@ namespace ShadowPlay.Util
             if (status != SavedGameRequestStatus.Success)
             {
                 Debug.Log("Opening cloud file failed.");
-                if (!stageSelector.stageSelecteInstantiated)
+                if (!stageSelector.stageSelectInstantiated)
                 {
                     stageSelector.InstantiateStageSelectWindow();
                 }
@@ -322,7 +322,7 @@ namespace ShadowPlay.Util
                 if (stat != SavedGameRequestStatus.Success)
                 {
                     Debug.Log("Reading cloud file failed.");
-                    if (!stageSelector.stageSelecteInstantiated)
+                    if (!stageSelector.stageSelectInstantiated)
                     {
                         stageSelector.InstantiateStageSelectWindow();
                     }
@@ -333,7 +333,7 @@ namespace ShadowPlay.Util
                 // already is, without applying anything.
                 if (data == null || data.Length == 0)
                 {
-                    if (!stageSelector.stageSelecteInstantiated)
+                    if (!stageSelector.stageSelectInstantiated)
                     {
                         stageSelector.InstantiateStageSelectWindow();
                     }
