@@ -102,18 +102,18 @@ namespace ShadowPlay{
 			Vector3 moveVec = GetCameraDragVector((Vector2)transform.position);
 			if(!GameManager.IsPhysicsPaused){	// if the physics is running
 				// move the camear to the ball
-				Vector3 leftMoveVec = GetCameraMoveVector((Vector2)transform.position, (Vector2)ball.position);
+				Vector3 followVec = GetCameraMoveVector((Vector2)transform.position, (Vector2)ball.position);
 				Vector3 vecToMove = Vector3.zero;
 				// x axis
-				if((moveVec.x != 0 && leftMoveVec.x != 0) && (Mathf.Sign(moveVec.x) != Mathf.Sign(leftMoveVec.x)))
-					vecToMove.x = leftMoveVec.x;
+				if((moveVec.x != 0 && followVec.x != 0) && (Mathf.Sign(moveVec.x) != Mathf.Sign(followVec.x)))
+					vecToMove.x = followVec.x;
 				else
-					vecToMove.x = Mathf.Max(Mathf.Abs(moveVec.x), Mathf.Abs(leftMoveVec.x)) * Mathf.Sign(moveVec.x + leftMoveVec.x);
+					vecToMove.x = Mathf.Max(Mathf.Abs(moveVec.x), Mathf.Abs(followVec.x)) * Mathf.Sign(moveVec.x + followVec.x);
 				// y axis
-				if((moveVec.y != 0 && leftMoveVec.y != 0) && (Mathf.Sign(moveVec.y) != Mathf.Sign(leftMoveVec.y)))
-					vecToMove.y = leftMoveVec.y;
+				if((moveVec.y != 0 && followVec.y != 0) && (Mathf.Sign(moveVec.y) != Mathf.Sign(followVec.y)))
+					vecToMove.y = followVec.y;
 				else
-					vecToMove.y = Mathf.Max(Mathf.Abs(moveVec.y), Mathf.Abs(leftMoveVec.y)) * Mathf.Sign(moveVec.y + leftMoveVec.y);
+					vecToMove.y = Mathf.Max(Mathf.Abs(moveVec.y), Mathf.Abs(followVec.y)) * Mathf.Sign(moveVec.y + followVec.y);
 				transform.position += vecToMove;
 			}
 			else {
@@ -126,13 +126,13 @@ namespace ShadowPlay{
 			
 			if(scrollDelta != 0){
 				// resize camera
-				float sizeUp;
+				float newSize;
 				// A positive delta (scroll up or fingers spreading) shrinks the size, which zooms
 				// in.
-				sizeUp = cameras[0].orthographicSize = cameras[0].orthographicSize + resizeSpeed * -scrollDelta * Time.deltaTime;
-				sizeUp = Mathf.Clamp(sizeUp, cameraMinSize, cameraMaxSize);
-				cameras[0].orthographicSize = sizeUp;
-				cameras[1].orthographicSize = sizeUp;
+				newSize = cameras[0].orthographicSize = cameras[0].orthographicSize + resizeSpeed * -scrollDelta * Time.deltaTime;
+				newSize = Mathf.Clamp(newSize, cameraMinSize, cameraMaxSize);
+				cameras[0].orthographicSize = newSize;
+				cameras[1].orthographicSize = newSize;
 				
 				// recalculate max and min
 				CalcMaxAndMin();

@@ -433,10 +433,10 @@ namespace ShadowPlay
             int themeCounter = 0;
             foreach (var pair in sceneList)
             {
-                var theme = Resources.Load<Texture>("Background/" + pair.Key);
+                var background = Resources.Load<Texture>("Background/" + pair.Key);
                 
                 var stageSelect = Instantiate(stageSelectPrefab, scrollRect.transform.parent);
-                stageSelect.GetComponentInChildren<RawImage>().texture = theme;
+                stageSelect.GetComponentInChildren<RawImage>().texture = background;
 
                 var stageSelectClose = stageSelect.GetComponentInChildren<Button>();
                 stageSelectClose.onClick.AddListener(optionManager.OnAnyButtonClicked);
@@ -459,12 +459,12 @@ namespace ShadowPlay
                     var stageButton = Instantiate(stageButtonPrefab, grid.transform);
                     stageButton.GetComponentInChildren<Text>().text = (IsTutorialStage(themeCounter, i)? "T" : string.Empty) + (i + 1).ToString();
 
-                    int iIndex = i;
+                    int selectedStage = i;
                     var stageButtonOnClick = stageButton.GetComponent<Button>();
                     stageButtonOnClick.onClick.AddListener(() =>
                     {
-                        StartCoroutine(titleBehaviour.LoadGame(pair.Value[iIndex]));
-                        stageIndex = iIndex;
+                        StartCoroutine(titleBehaviour.LoadGame(pair.Value[selectedStage]));
+                        stageIndex = selectedStage;
                     });
                     stageButtonOnClick.onClick.AddListener(optionManager.OnAnyButtonClicked);
                 }
@@ -481,15 +481,15 @@ namespace ShadowPlay
                 }
 
                 var themeButton = Instantiate(themePrefab, contentLayoutGroup.transform);
-                themeButton.GetComponent<RawImage>().texture = theme;
+                themeButton.GetComponent<RawImage>().texture = background;
                 texts.Add(new KeyValuePair<string, Text>(pair.Key, themeButton.GetComponentInChildren<Text>()));
 
-                int jIndex = themeCounter;
+                int selectedTheme = themeCounter;
                 var themeSelectOnClick = themeButton.GetComponent<Button>();
                 themeSelectOnClick.onClick.AddListener(() =>
                 {
                     stageSelect.SetActive(true);
-                    themeIndex = jIndex;
+                    themeIndex = selectedTheme;
                     optionManager.SetCancelButton(stageSelectClose.gameObject);
                 });
                 themeSelectOnClick.onClick.AddListener(optionManager.OnAnyButtonClicked);

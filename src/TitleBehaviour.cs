@@ -146,7 +146,7 @@ namespace ShadowPlay
 
             // The velocity is fixed from the starting distance, so the move takes about 1/speed
             // seconds; with speed 1.5 that is about 0.67 s.
-            Vector3 VPS = (titleDest - titleCollider.position) * speed;
+            Vector3 velocity = (titleDest - titleCollider.position) * speed;
 
             if(to == UIState.select)
             {
@@ -159,7 +159,7 @@ namespace ShadowPlay
             // animation loop until it is reached to the destination
             while ((titleDest - titleCollider.position).sqrMagnitude > float.Epsilon)
             {
-                titleCollider.position += VPS * Time.deltaTime;
+                titleCollider.position += velocity * Time.deltaTime;
                 // Snaps to the destination once the y coordinate passes it; without this the loop
                 // could overshoot and never reach the epsilon check.
                 if (titleCollider.position.y * sign > titleDest.y * sign)

@@ -177,9 +177,9 @@ namespace ShadowPlay.Util
 
             string id = achievementIds[themeIndex];
 
-            var a = GooglePlayGames.PlayGamesPlatform.Instance.GetAchievement(id);
+            var achievement = GooglePlayGames.PlayGamesPlatform.Instance.GetAchievement(id);
 
-            progress = a.CurrentSteps;
+            progress = achievement.CurrentSteps;
             Debug.Log(string.Format("current progress of {0} is {1}.", id, progress));
 
             return true;
@@ -239,15 +239,15 @@ namespace ShadowPlay.Util
             // currently, it just picks the greater value out of corresponding values
             var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             bf.Binder = new ClearedStateBinder();
-            var fs1 = new MemoryStream(originalData);
-            var originalClearedState = (List<int>)bf.Deserialize(fs1);
-            fs1.Close();
-            fs1.Dispose();
+            var originalStream = new MemoryStream(originalData);
+            var originalClearedState = (List<int>)bf.Deserialize(originalStream);
+            originalStream.Close();
+            originalStream.Dispose();
 
-            var fs2 = new MemoryStream(unmergedData);
-            var unmergedClearedState = (List<int>)bf.Deserialize(fs2);
-            fs2.Close();
-            fs2.Dispose();
+            var unmergedStream = new MemoryStream(unmergedData);
+            var unmergedClearedState = (List<int>)bf.Deserialize(unmergedStream);
+            unmergedStream.Close();
+            unmergedStream.Dispose();
 
             // The merge takes the maximum of each entry, padded to the longer list. For example,
             // [2,0] and [1,3,1] give [2,3,1].
@@ -271,12 +271,12 @@ namespace ShadowPlay.Util
             Debug.Log(string.Format("unmerged cleraedState is: {0}", string.Join(", ", unmergedClearedState.ToArray())));
             Debug.Log(string.Format("final clearedState is: {0}", string.Join(", ", resultClearedState.ToArray())));
 
-            var fs3 = new MemoryStream();
-            bf.Serialize(fs3, resultClearedState);
+            var resultStream = new MemoryStream();
+            bf.Serialize(resultStream, resultClearedState);
             // The merged bytes are written against the original metadata.
-            resolver.ResolveConflict(original, new SavedGameMetadataUpdate.Builder().Build(), fs3.ToArray());
-            fs3.Close();
-            fs3.Dispose();
+            resolver.ResolveConflict(original, new SavedGameMetadataUpdate.Builder().Build(), resultStream.ToArray());
+            resultStream.Close();
+            resultStream.Dispose();
         }
 
         // download cleared data file and update local cache by the downloaded file
@@ -362,8 +362,8 @@ namespace ShadowPlay.Util
             {
                 // The sign-out check runs for at most 3 seconds after a resume, and
                 // CancelCheckSignout stops it after that.
-                var x = StartCoroutine(CheckSignout());
-                StartCoroutine(CancelCheckSignout(x));
+                var checkSignout = StartCoroutine(CheckSignout());
+                StartCoroutine(CancelCheckSignout(checkSignout));
             }
         }
 
