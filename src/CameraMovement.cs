@@ -99,10 +99,10 @@ namespace ShadowPlay{
 			CalcMaxAndMin();
 
 			// move the camera to the mouse position.
-			Vector3 moveVec = GetCameraDragVector((Vector2)transform.position);
+			Vector3 moveVec = GetCameraDragVector(transform.position);
 			if(!GameManager.IsPhysicsPaused){	// if the physics is running
 				// move the camear to the ball
-				Vector3 followVec = GetCameraMoveVector((Vector2)transform.position, (Vector2)ball.position);
+				Vector3 followVec = GetCameraMoveVector(transform.position, ball.position);
 				Vector3 vecToMove = Vector3.zero;
 				// x axis
 				if((moveVec.x != 0 && followVec.x != 0) && (Mathf.Sign(moveVec.x) != Mathf.Sign(followVec.x)))
@@ -126,10 +126,9 @@ namespace ShadowPlay{
 			
 			if(scrollDelta != 0){
 				// resize camera
-				float newSize;
 				// A positive delta (scroll up or fingers spreading) shrinks the size, which zooms
 				// in.
-				newSize = cameras[0].orthographicSize = cameras[0].orthographicSize + resizeSpeed * -scrollDelta * Time.deltaTime;
+				float newSize = cameras[0].orthographicSize + resizeSpeed * -scrollDelta * Time.deltaTime;
 				newSize = Mathf.Clamp(newSize, cameraMinSize, cameraMaxSize);
 				cameras[0].orthographicSize = newSize;
 				cameras[1].orthographicSize = newSize;
@@ -175,7 +174,7 @@ namespace ShadowPlay{
 			targetCameraPos.x = Mathf.Clamp(targetCameraPos.x, cameraMin.x, cameraMax.x);
 			targetCameraPos.y = Mathf.Clamp(targetCameraPos.y, cameraMin.y, cameraMax.y);
 
-			return ((Vector3)targetCameraPos - (Vector3)cameraPos);
+			return targetCameraPos - cameraPos;
 		}
 
 		// return the camera movement vector to move the camera by mouse drag
@@ -184,7 +183,7 @@ namespace ShadowPlay{
 			// jumping by the distance the pointer moved while released.
 			if(!Input.GetMouseButton(0)){
 				lastMousePos = Input.mousePosition;
-				return (Vector3)Vector2.zero;
+				return Vector3.zero;
 			}
 
 			// calculate the drag vector
@@ -192,13 +191,13 @@ namespace ShadowPlay{
 			Vector2 moveVec = Vector2.zero;
 
 			if(Input.touchCount < 1)
-				moveVec = (Vector2)(cameras[0].ScreenToWorldPoint(lastMousePos) - cameras[0].ScreenToWorldPoint(mousePos));
+				moveVec = cameras[0].ScreenToWorldPoint(lastMousePos) - cameras[0].ScreenToWorldPoint(mousePos);
 			else if(Input.touchCount == 1){
 				Touch touch = Input.GetTouch(0);
 				// Skips a touch whose position and delta are unchanged since the last applied one,
 				// so the same delta is not applied twice.
 				if(touch.position != lastTouch.position || touch.deltaPosition != lastTouch.deltaPosition){
-					moveVec = (Vector2)(cameras[0].ScreenToWorldPoint(cameras[0].pixelRect.min) - cameras[0].ScreenToWorldPoint(touch.deltaPosition));
+					moveVec = cameras[0].ScreenToWorldPoint(cameras[0].pixelRect.min) - cameras[0].ScreenToWorldPoint(touch.deltaPosition);
 					lastTouch = touch;
 				}
 			}
@@ -210,7 +209,7 @@ namespace ShadowPlay{
 			
 			lastMousePos = mousePos;
 
-			return ((Vector3)targetCameraPos - (Vector3)cameraPos);
+			return targetCameraPos - cameraPos;
 		}
 
 		private float GetTouchZoomDelta(){

@@ -162,8 +162,8 @@ namespace ShadowPlay
         public IEnumerator ReduceCnt(int index, int cntTo, int cntMax)
         {
             var target = index == 0 ? cntWhite : cntGray;
-            pausePhysics.enabled = index == 0 ? true  : false;
-            playPhysics.enabled  = index == 0 ? false : true;
+            pausePhysics.enabled = index == 0;
+            playPhysics.enabled  = index != 0;
 
             // The bar shrinks by one step, e.g. cntTo 2 of cntMax 4 animates fill from 0.75 to
             // 0.5; cntMax must be nonzero.

@@ -31,8 +31,7 @@ namespace ShadowPlay
             // The sound plays only when gravity actually flips, not on every light change.
             if (Physics2D.gravity != gravity)
             {
-                var clip = SFX.GravityChange;
-                SoundPlayer.PlaySFX(clip);
+                SoundPlayer.PlaySFX(SFX.GravityChange);
             }
             // Physics2D.gravity is global, so whichever changer handles the event last decides
             // gravity for the whole scene.

@@ -51,7 +51,7 @@ namespace ShadowPlay
                 new Vector2(-1f, -1f).normalized,
                 
                 Vector2.left,
-                new Vector3(-1f, 1f).normalized,
+                new Vector2(-1f, 1f).normalized,
             };
         private float angularSpeed;
         private Vector3 firstPos, prevPos;
@@ -64,7 +64,7 @@ namespace ShadowPlay
         private float movedDistance;
         private float lastDragSFXPlayed;
 
-        [RangeAttribute(1, 179)]
+        [Range(1, 179)]
         public float angle = 45f;
         public bool limitAngle = true;
         public float speed = 3f;
@@ -339,7 +339,7 @@ namespace ShadowPlay
             }
 
             points.Add((Vector2)transform.position);
-            var pos = (Vector3)(Vector2)transform.parent.transform.position;
+            var pos = (Vector3)(Vector2)transform.parent.position;
             // One mesh per source is cleared and refilled on every rebuild.
             if (lightMesh == null)
             {
@@ -530,7 +530,7 @@ namespace ShadowPlay
                     var worldPoint = (Vector2)ball.transform.position + dir * ball.transform.localScale.x * Ball.radius * CLAMP_TOLERANCE;
                     worldPoint *= LightsourcesManager.accuracy;
 
-                    if (!LightsourcesManager.IsPointInLight(new ClipperLib.IntPoint((double)worldPoint.x, (double)worldPoint.y)))
+                    if (!LightsourcesManager.IsPointInLight(new ClipperLib.IntPoint(worldPoint.x, worldPoint.y)))
                     {
                         return false;
                     }

@@ -36,7 +36,7 @@ namespace ShadowPlay
             {
                 // Draws the arc outside the light cone, from angle-90 degrees sweeping 360-2*angle
                 // degrees, at the collider radius.
-                var deg    = (angle - 90f + (360f - 2 * angle) * ((float)i / (float)idx)) * Mathf.Deg2Rad;
+                var deg    = (angle - 90f + (360f - 2 * angle) * ((float)i / idx)) * Mathf.Deg2Rad;
                 var point  = new Vector3(Mathf.Cos(deg), Mathf.Sin(deg)) * radius;
                 
                 line.SetPosition(i, point);

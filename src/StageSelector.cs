@@ -68,8 +68,8 @@ namespace ShadowPlay
             set
             {
                 _selected = value;
-                leftButton.gameObject.SetActive(value == 0 ? false : true);
-                rightButton.gameObject.SetActive(value == (scrollContent.childCount - 1) ? false : true);
+                leftButton.gameObject.SetActive(value != 0);
+                rightButton.gameObject.SetActive(value != scrollContent.childCount - 1);
             }
         }
 
@@ -126,7 +126,7 @@ namespace ShadowPlay
             if (stageIndex < 0 || sceneList[themeIndex].Value.Count <= stageIndex)
             {
                 themeIndex += dir;
-                stageIndex = 0 < dir ? 0 : sceneList[themeIndex] .Value.Count - 1;
+                stageIndex = 0 < dir ? 0 : sceneList[themeIndex].Value.Count - 1;
             }
             return sceneList[themeIndex].Value[stageIndex];
         }
@@ -140,8 +140,7 @@ namespace ShadowPlay
 
         public static void PlayCurrentThemeBGM()
         {
-            BGM bgm = (BGM)(themeIndex + 1);
-            SoundPlayer.PlayBGM(bgm);
+            SoundPlayer.PlayBGM((BGM)(themeIndex + 1));
         }
 
         public static void UnlockNextStage()
@@ -179,7 +178,7 @@ namespace ShadowPlay
 
         public static void CheckAchievement()
         {
-            if (!UnityEngine.Social.localUser.authenticated) return;
+            if (!Social.localUser.authenticated) return;
 
             for (int i = 0; i < clearedState.Count; i++)
             {
@@ -344,7 +343,7 @@ namespace ShadowPlay
             if (Input.GetKeyUp(KeyCode.Mouse0) && isScrollDragging)
             {
                 float direction = Mathf.Sign(scrollRect.horizontalNormalizedPosition - Selected * step) * (step * 0.5f - step * percentToNext);
-                this.Selected = Mathf.Clamp((int)((scrollRect.horizontalNormalizedPosition + step / 2 + direction) / step), 0, scrollContent.childCount - 1);
+                Selected = Mathf.Clamp((int)((scrollRect.horizontalNormalizedPosition + step / 2 + direction) / step), 0, scrollContent.childCount - 1);
                 moveScroll = StartCoroutine(MoveScroll(scrollRect.horizontalNormalizedPosition, Selected * step));
                 isScrollDragging = false;
             }

@@ -55,8 +55,8 @@ namespace ShadowPlay
 
         public void DecreaseStarCnt()
         {
-            Star.remainingStarCnt--;
-            if (Star.remainingStarCnt <= 0)
+            remainingStarCnt--;
+            if (remainingStarCnt <= 0)
             {
                 EventManager.PostNotification(EventType.GameEnd, this, 1);
             }
