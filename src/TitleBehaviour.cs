@@ -40,7 +40,7 @@ namespace ShadowPlay
 
         private Lightsource source;
 
-        private const string STAGE_SCENE_NAME= "Stage";
+        private const string STAGE_SCENE_NAME = "Stage";
 
         private void Awake()
         {
@@ -201,7 +201,7 @@ namespace ShadowPlay
         {
             stageChangeSprite.gameObject.SetActive(true);
 
-            stageChangeSprite.fillOrigin = 0;
+            stageChangeSprite.fillOrigin = (int)Image.OriginHorizontal.Left;
             float start = Time.time;
 
             SoundPlayer.PlaySFX(SFX.StageIn);
@@ -223,7 +223,7 @@ namespace ShadowPlay
         {
             stageChangeSprite.gameObject.SetActive(true);
 
-            stageChangeSprite.fillOrigin = 1;
+            stageChangeSprite.fillOrigin = (int)Image.OriginHorizontal.Right;
             float start = Time.time;
 
             SoundPlayer.PlaySFX(SFX.StageOut);

@@ -118,7 +118,7 @@ namespace ShadowPlay.Util
                     StageSelector.CheckAchievement();
                     // On success the stage window is built by the cloud load path, which builds it
                     // on each failure branch and on empty data.
-                    manager.LoadClearedStateFromCloud("clearedstate.bin");
+                    manager.LoadClearedStateFromCloud(StageSelector.CLEARED_STATE_NAME);
                 }
                 else
                 {
