@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using UnityEngine;
+using ShadowPlay.Util;
 
 namespace ShadowPlay
 {
@@ -86,7 +87,7 @@ namespace ShadowPlay
 
         private void Init(EventType eventType, Component sender = null, params object[] param)
         {
-            color = ShadowPlay.Util.ColorSaver.GetColor(colorId);
+            color = ColorSaver.GetColor(colorId);
 
             outline = GetComponentInChildren<LineRenderer>();
             meshFilter = GetComponentInParent<MeshFilter>();
@@ -112,7 +113,7 @@ namespace ShadowPlay
                 {
                      attachedTo.GetComponentInChildren<SpriteRenderer>().color = modifiedColor;
                      lineToArcPath
-                        = Instantiate(ShadowPlay.Util.ResourcesCacher.GetResource(ShadowPlay.Util.PrefabType.LineToArcPathCenter), transform)
+                        = Instantiate(ResourcesCacher.GetResource(PrefabType.LineToArcPathCenter), transform)
                           .GetComponent<LineRenderer>();
                     lineToArcPath.SetPosition(0, transform.position);
                     lineToArcPath.SetPosition(1, attachedTo.transform.position);

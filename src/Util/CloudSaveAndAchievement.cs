@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.SocialPlatforms;
@@ -237,7 +238,7 @@ namespace ShadowPlay.Util
 
             // case of merge confict : merge two data files
             // currently, it just picks the greater value out of corresponding values
-            var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var bf = new BinaryFormatter();
             bf.Binder = new ClearedStateBinder();
             var originalStream = new MemoryStream(originalData);
             var originalClearedState = (List<int>)bf.Deserialize(originalStream);
@@ -341,7 +342,7 @@ namespace ShadowPlay.Util
                 }
 
                 var ms = new MemoryStream(data);
-                var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                var bf = new BinaryFormatter();
                 bf.Binder = new ClearedStateBinder();
                 List<int> clearedState = (List<int>)bf.Deserialize(ms);
                 ms.Close();
