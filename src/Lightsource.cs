@@ -249,7 +249,6 @@ namespace ShadowPlay
                 var prev = prevPos;
                 var curr = transform.position;
                 var prevPoly = this.prevPoly;
-                var newPoly = new List<ClipperLib.IntPoint>();
                 var cnt = 0;
 
                 // Each step halves the gap between the last safe position (prev) and the unsafe
@@ -267,11 +266,9 @@ namespace ShadowPlay
                     }
                     else
                     {
-                        newPoly = polygon;
                         prev = mid;
                     }
                 }
-                polygon = newPoly;
 
                 // If every midpoint still shadows the ball, the source snaps back to its previous
                 // position and the ball shows the grey blocked colour.

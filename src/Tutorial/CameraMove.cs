@@ -19,8 +19,8 @@ namespace ShadowPlay.Tutorial
             {
                 foreach(Camera cam in cams)
                 {
-                // Each press shrinks orthographic size by a third, which zooms every camera in.
-                cam.orthographicSize *= 0.666f;
+                    // Shrinks the orthographic size by a third, which zooms every camera in.
+                    cam.orthographicSize *= 0.666f;
                 }
             });
 
