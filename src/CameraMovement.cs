@@ -101,7 +101,7 @@ namespace ShadowPlay{
 			// move the camera to the mouse position.
 			Vector3 moveVec = GetCameraDragVector(transform.position);
 			if(!GameManager.IsPhysicsPaused){	// if the physics is running
-				// move the camear to the ball
+				// move the camera to the ball
 				Vector3 followVec = GetCameraMoveVector(transform.position, ball.position);
 				Vector3 vecToMove = Vector3.zero;
 				// x axis

@@ -58,7 +58,7 @@ public class EventManager : MonoBehaviour {
 		listeners.Remove(eventType);
 	}
 
-	// Removes all redundanceies(Null and Destroyed object)
+	// Removes all redundancies(Null and Destroyed object)
 	public static void RemoveRedundancies(Scene scene, LoadSceneMode loadSceneMode){
 		Dictionary<EventType, List<OnEvent>> newListeners = new Dictionary<EventType, List<OnEvent>>();
 		foreach(KeyValuePair<EventType, List<OnEvent>> item in listeners){

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 namespace ShadowPlay.Util
 {
-    // code for google play service : save and achievment handler
+    // code for google play service : save and achievement handler
     public class CloudSaveAndAchievement : MonoBehaviour
     {
         /// <summary>
@@ -25,7 +25,7 @@ namespace ShadowPlay.Util
         private static string[] achievementIds = new string[]
         {
             "ACHIEVEMENT_ID_HALLOWEEN", // halloween
-            "ACHIEVEMENT_ID_CHRISTMAS", // chirstmas
+            "ACHIEVEMENT_ID_CHRISTMAS", // christmas
             "ACHIEVEMENT_ID_UNDERSEA", // undersea
             "ACHIEVEMENT_ID_UNIVERSE", // universe
             "ACHIEVEMENT_ID_MOUNTAIN"  // mountain
@@ -222,7 +222,7 @@ namespace ShadowPlay.Util
         {
 
             Debug.Log("Resolving conflict...");
-            // case case of resolving
+            // cases of resolving
             if (originalData == null || originalData.Length == 0)
             {
                 // back to the final version
@@ -236,7 +236,7 @@ namespace ShadowPlay.Util
                 return;
             }
 
-            // case of merge confict : merge two data files
+            // case of merge conflict : merge two data files
             // currently, it just picks the greater value out of corresponding values
             var bf = new BinaryFormatter();
             bf.Binder = new ClearedStateBinder();
@@ -353,10 +353,10 @@ namespace ShadowPlay.Util
             });
         }
 
-        // this code is neccessary in case the app is closed when cloud save is spinning
+        // this code is necessary in case the app is closed when cloud save is spinning
         // on each resumes, check if the app is sign in to either the google play
         // then change the google play button state
-        // a little bit waiting time i given to take quite time to spinning
+        // a little bit waiting time is given to take quite time to spinning
         private void OnApplicationPause(bool pause)
         {
             if (!pause)
